@@ -100,6 +100,7 @@ public class OniAIController : MonoBehaviour
         // While a catch sequence or door opening runs, both catch checks and detection are
         // suspended; state coroutines keep running unless stopped elsewhere.
         if (isPlayerCaught || isOpeningDoor) return;
+        HandleDoorInteraction();
         
         // A catch needs three things at once: chasing, the player reported in range via
         // SetPlayerInCatchRange, and the distance within catchDistance.
@@ -458,9 +459,10 @@ public class OniAIController : MonoBehaviour
             StartFinalChase(playerTarget);
             return;
         }
-        // Starting again cancels a previous final event run, so two runs never steer the agent at
-        // the same time.
+        // Starting again cancels a previous final event run, and the state coroutine is stopped,
+        // so no other run steers the agent at the same time.
         if (finalEventCoroutine != null) StopCoroutine(finalEventCoroutine);
+        if (currentStateCoroutine != null) StopCoroutine(currentStateCoroutine);
         finalEventCoroutine = StartCoroutine(FinalEventChaseCoroutine(warpPoint, initialTarget, playerTarget));
     }
 
@@ -593,8 +595,8 @@ public class OniAIController : MonoBehaviour
     {
         if (agent != null) agent.isStopped = true;
         if (audioSource != null) audioSource.Stop();
-        // Disabling the component stops Update only; a state coroutine already started keeps
-        // running.
+        // Disabling the component stops Update only, so the state coroutines are stopped too.
+        StopAllCoroutines();
         this.enabled = false;
         if (animator != null) animator.enabled = false;
     }

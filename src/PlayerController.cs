@@ -212,10 +212,6 @@ public class PlayerController : MonoBehaviour
             {
                 doorController.OperateDoor();
             }
-            else if (hit.collider.TryGetComponent<KeyboxController>(out KeyboxController keyboxController))
-            {
-                keyboxController.Interact(this);
-            }
             else if (hit.collider.TryGetComponent<ReadableObjectController>(out ReadableObjectController readableObjectController))
             {
                 readableObjectController.Interact(this);
@@ -246,11 +242,12 @@ public class PlayerController : MonoBehaviour
 
     private System.Collections.IEnumerator OnCaughtByOniCoroutine(OniAIController oni)
     {
-        SetControlEnabled(false,false);
+        // Closed first: closing a UI gives control back, so control is disabled after it.
         if (currentInterruptibleUI != null)
         {
             currentInterruptibleUI.ForceClose();
         }
+        SetControlEnabled(false,false);
         if (oni != null)
         {
             // Body yaw turns toward the pursuer over one second, re-aimed each frame as it moves.
