@@ -69,7 +69,7 @@ public class Play
                     Input.compositionString = rest;
                     break;
                 case "submit":
-                    if (selected == null || !selected.gameObject.activeInHierarchy) return "no input field is selected";
+                    if (selected == null || !selected.interactable || !selected.gameObject.activeInHierarchy) return "no input field is selected";
                     selected.onSubmit.Invoke(selected.text);
                     Frames(FrameTime);
                     break;
@@ -104,12 +104,9 @@ public class Play
     {
         TMP_InputField field = Object.FindObjectsByType<TMP_InputField>(FindObjectsSortMode.None).FirstOrDefault();
         if (field == null) { Console.WriteLine("no input field is shown"); return; }
-        if (field != selected)
-        {
-            selected?.onDeselect.Invoke(selected.text);
-            selected = field;
-            field.onSelect.Invoke(field.text);
-        }
+        if (field != selected) selected?.onDeselect.Invoke(selected.text);
+        selected = field.interactable ? field : null;
+        selected?.onSelect.Invoke(field.text);
         foreach (char c in text)
         {
             if (field.interactable && field.gameObject.activeInHierarchy) field.text += c;
@@ -139,8 +136,10 @@ public class Play
     public string Status()
     {
         Transform p = level.player.transform;
+        Camera eyes = level.player.playerCamera;
+        float pitch = (eyes.transform.localEulerAngles.x + 180) % 360 - 180;
         string status = FormattableString.Invariant(
-            $"t={Time.time:0.00}s player {p.position} facing {Math.Round(p.eulerAngles.y) % 360}° height {p.GetComponent<CharacterController>().height:0.0} stamina {level.player.staminaSlider.value:0.0} | oni {level.oni.transform.position}");
+            $"t={Time.time:0.00}s player {p.position} facing {Math.Round(p.eulerAngles.y) % 360}° pitch {pitch:0}° fov {eyes.fieldOfView:0} height {p.GetComponent<CharacterController>().height:0.0} stamina {level.player.staminaSlider.value:0.0} | oni {level.oni.transform.position}");
         AudioSource heart = level.player.heartbeatAudioSource;
         if (heart.isPlaying) status += FormattableString.Invariant($" | heartbeat volume {heart.volume:0.00} pitch {heart.pitch:0.00}");
         if (level.blackboard.blackboardPanel.activeInHierarchy)

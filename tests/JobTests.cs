@@ -175,7 +175,9 @@ public class JobTests
         Assert.Equal("違うようだ...", door.feedbackText.text);
         Assert.Equal("", door.answerInputField.text);
 
+        for (int i = 0; i < 300 && !g.agent.isStopped; i++) g.Run("wait 0.02");
         string shown = g.Run("type YOZORA", "submit");
+        Vector3 oniAt = g.oni.transform.position;
         Assert.False(g.oni.enabled);
         Assert.True(g.agent.isStopped);
         Assert.True(door.GetComponent<Animator>().GetBool("Open"));
@@ -183,22 +185,27 @@ public class JobTests
         Assert.False(door.answerUIPanel.activeSelf);
         g.Run("press Q", "walk 0 -1 0.5", "wait 1");
         Assert.Equal(18f, g.pos.z);
+        Assert.Equal(oniAt, g.oni.transform.position);
         Assert.True(g.level.ui.gameClearPanel.activeSelf);
     }
 
     [Fact]
-    public void Opening_the_final_door_with_the_item_summons_the_pursuer_whose_catch_ends_the_game()
+    public void Opening_the_final_door_with_the_item_summons_the_pursuer_to_its_point_and_its_catch_ends_the_game()
     {
         using var g = new Game();
         InventoryManager.instance.AddItem("最後のメモ");
         g.Place(0, 18, 0);
-        string shown = g.Run("press E");
+        for (int i = 0; i < 1000 && !g.agent.isStopped; i++) g.Run("wait 0.02");
+        string shown = g.Run("wait 2", "press E");
         Assert.InRange(g.oni.transform.position.x, 21.5f, 22f);
         Assert.Contains("final_chase_music", shown);
         Assert.Contains("鬼に通知が届きました", g.level.finalDoor.feedbackText.text);
-        Assert.Equal(g.level.finalDoor.oniSummonPoint.position, g.agent.destination);
 
-        g.Run("wait 6", "click");
+        g.Run("press Q");
+        g.Place(0, 5, 0);
+        g.Run("wait 3");
+        Assert.True(Vector3.Distance(g.level.finalDoor.oniSummonPoint.position, g.oni.transform.position) < 1.5f);
+        g.Run("wait 10", "click");
         Assert.Equal(1, GameDataManager.instance.GetTimesCaught());
         Assert.True(g.level.ui.gameOverPanel.activeSelf);
     }
