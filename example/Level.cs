@@ -1,4 +1,3 @@
-using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.AI;
@@ -19,17 +18,11 @@ public class Level
     public BlackboardController blackboard;
     public FinalDoorController finalDoor;
     public Button resetButton;
-    public Transform[] patrolPoints;
     Transform canvas;
 
-    public static Level Build(bool demo)
-    {
-        var level = new Level();
-        level.BuildWorld(demo);
-        return level;
-    }
+    public static Level Build(bool demo) => new Level(demo);
 
-    void BuildWorld(bool demo)
+    Level(bool demo)
     {
         // Floor, walls and a low beam to crouch under (y 1.5 to 3, z 10 to 11).
         Solid("Floor", new Vector3(15, -0.5f, 20), new Vector3(60, 1, 60));
@@ -140,8 +133,7 @@ public class Level
         catchObject.AddComponent<CatchTrigger>();
         oniAI.playerController = player;
         oniAI.isDemoMode = demo;
-        patrolPoints = new[] { Point("PatrolPoint1", 30, 18), Point("PatrolPoint2", 30, 40), Point("PatrolPoint3", 30, 25) };
-        oniAI.patrolPoints = patrolPoints;
+        oniAI.patrolPoints = new[] { Point("PatrolPoint1", 30, 18), Point("PatrolPoint2", 30, 40), Point("PatrolPoint3", 30, 25) };
         oniAI.caughtMessages = new[] { "捕まった……！ まだ逃げられる。", "また捕まった……次はない。", "もう逃げられない……" };
         oniAI.patrolSound = new AudioClip("oni_patrol");
         oniAI.chaseSound = new AudioClip("oni_chase");
@@ -248,7 +240,7 @@ public class Level
         var label = new GameObject(name, typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
         label.transform.SetParent(parent);
         label.text = text;
-        if (parent == null || parent.GetComponent<Canvas>() != null) label.gameObject.SetActive(false);
+        if (parent.GetComponent<Canvas>() != null) label.gameObject.SetActive(false);
         return label;
     }
 
