@@ -278,7 +278,6 @@ public class PlayerController : MonoBehaviour
             // Euler x is 0..360; e.g. 350 becomes -10 to match the signed range used by the clamp
             // in HandleMouseLook.
             if (cameraVerticalAngle > 180) cameraVerticalAngle -= 360f;
-            if (!invertYAxis) cameraVerticalAngle *= -1;
         }
         // Called even when oni is null, which would throw here.
         oni.ProceedWithCaughtSequence();

@@ -12,12 +12,11 @@ namespace UnityEngine
     public class Object
     {
         public virtual string name { get; set; }
-        public override string ToString() => name;
 
-        /// <summary>Copies the original's object with its components and children under parent.</summary>
+        /// <summary>Copies the original object with its components and children under parent.</summary>
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            GameObject source = original as GameObject ?? ((Component)(Object)original).gameObject;
+            GameObject source = original as GameObject;
             var map = new Dictionary<Object, Object>();
             GameObject copy = Copy(source, parent, map);
             foreach (Component c in map.Values.OfType<Component>())
@@ -58,7 +57,6 @@ namespace UnityEngine
                 go.transform.SetParent(null);
                 EngineHost.objects.Remove(go);
             }
-            else if (obj is Component c) c.gameObject.components.Remove(c);
         }
 
         /// <summary>There is one scene and it is never unloaded, so every object already stays.</summary>
@@ -126,7 +124,7 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public override string name { get => gameObject.name; set => gameObject.name = value; }
+        public override string name => gameObject.name;
         internal bool awoken, started;
 
         /// <summary>The engine's own work for this component each frame.</summary>

@@ -30,7 +30,7 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) => button == 0 && leftClick;
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor
     {
@@ -40,8 +40,8 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message, Object context = null) => Console.WriteLine($"[log] {message}");
-        public static void LogWarning(object message, Object context = null) => Console.WriteLine($"[warning] {message}");
+        public static void Log(object message) => Console.WriteLine($"[log] {message}");
+        public static void LogWarning(object message) => Console.WriteLine($"[warning] {message}");
         public static void LogError(object message, Object context = null) => Console.WriteLine($"[error] {message}");
     }
 

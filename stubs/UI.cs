@@ -72,7 +72,7 @@ namespace TMPro
     public abstract class TMP_Text : Behaviour
     {
         string content = "";
-        public Color color = Color.white;
+        public Color color;
 
         public string text
         {

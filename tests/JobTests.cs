@@ -247,11 +247,14 @@ public class JobTests
         Assert.InRange(g.player.transform.eulerAngles.y, 45f, 135f);
         g.Run("walk 0 -1 0.5");
         Assert.Equal(18f, g.pos.z);
+        Transform view = g.player.playerCamera.transform;
+        float pitch = view.localEulerAngles.x;
 
         g.Run("click", "wait 1.6");
         Assert.True(Vector3.Distance(new Vector3(30, 0, 40), g.oni.transform.position) < 2);
         Assert.False(g.level.ui.fadeCanvasGroup.gameObject.activeSelf);
         Assert.True(g.player.CanMove);
+        Assert.Equal(pitch, view.localEulerAngles.x, 0.01f);
     }
 
     [Fact]
