@@ -8,10 +8,9 @@ namespace UnityEngine
     {
         public Vector3 localPosition;
         public Quaternion localRotation = Quaternion.identity;
-        Transform parentTransform;
         internal readonly List<Transform> children = new List<Transform>();
 
-        public Transform parent => parentTransform;
+        public Transform parent { get; private set; }
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
 
@@ -39,8 +38,8 @@ namespace UnityEngine
         {
             Vector3 worldPosition = position;
             Quaternion worldRotation = rotation;
-            parentTransform?.children.Remove(this);
-            parentTransform = newParent;
+            parent?.children.Remove(this);
+            parent = newParent;
             newParent?.children.Add(this);
             if (worldPositionStays)
             {
