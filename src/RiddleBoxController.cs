@@ -83,12 +83,9 @@ public class RiddleBoxController : MonoBehaviour
         if (isAlreadyOpen) return;
         string currentGuess = passwordInputField.text;
         if (string.IsNullOrEmpty(currentGuess)) return;
-        // Checks only the newest character against the same index of the code; earlier ones passed
-        // when typed.
-        int lastDigitIndex = currentGuess.Length - 1;
-        // A guess longer than the code throws here, since the index is past the end of
-        // correctPassword.
-        if (currentGuess[lastDigitIndex] == correctPassword[lastDigitIndex])
+        // The whole guess must begin the code, so text that enters several characters at once is
+        // checked in full, and a guess longer than the code is wrong.
+        if (correctPassword.StartsWith(currentGuess, System.StringComparison.Ordinal))
         {
             if (correctDigitSound != null) myAudioSource.PlayOneShot(correctDigitSound);
             ClearFeedback();
