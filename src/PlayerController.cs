@@ -419,9 +419,9 @@ public class PlayerController : MonoBehaviour
                 {
                     // Before standing, a ray from crouch height up by the height difference (0.6
                     // by default) blocks standing under a low ceiling.
-                    Vector3 spherePosition = transform.position + Vector3.up * crouchingControllerHeight;
-                    float spherecastDistance = standingControllerHeight - crouchingControllerHeight;
-                    if (Physics.Raycast(spherePosition, Vector3.up, spherecastDistance))
+                    Vector3 rayOrigin = transform.position + Vector3.up * crouchingControllerHeight;
+                    float rayDistance = standingControllerHeight - crouchingControllerHeight;
+                    if (Physics.Raycast(rayOrigin, Vector3.up, rayDistance))
                     {
                         return;
                     }
